@@ -216,7 +216,7 @@ public class AppState : MonoBehaviour
         PlayerPrefs.Save();
     }
 
-    public void LogEvent(string name, int n, string label = "")
+    public void LogEvent(string name, int n = 0, string label = "")
     {
         try
         {

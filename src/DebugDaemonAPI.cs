@@ -11,6 +11,7 @@ class DebugDaemonAPI
     public static void QText(string id, params object[] values)
     {
         if (!pluginPermitted) return;
+        Text(QUICK_DEBUG_GROUP, id, values);
     }
 
     [Conditional("DEBUGDAEMON")]
@@ -19,11 +20,12 @@ class DebugDaemonAPI
         if (!pluginPermitted) return;
 
         DebugDaemonButtonArg[] ddbas = Enumerable.Range(0, paramsCount).Select((i) => { return new DebugDaemonButtonArg("arg " + i); }).ToArray();
+        Button(QUICK_DEBUG_GROUP, id, action, ddbas);
     }
 
     public static bool QToggle(string id, bool defaultValue = false)
     {
-        return defaultValue;
+        return pluginPermitted ? Singleton<DebugDaemonPlugin>.Instance.FastToggle(QUICK_DEBUG_GROUP, id, defaultValue) : defaultValue;
     }
 
     private const string QUICK_DEBUG_GROUP = "Quick debug";
@@ -38,6 +40,7 @@ class DebugDaemonAPI
         {
             ddbas[i] = new DebugDaemonButtonArg(values[2 * i], values[2 * i + 1]);
         }
+        Button(group, id, action, ddbas);
     }
 
     [Conditional("DEBUGDAEMON")]

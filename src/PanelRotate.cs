@@ -59,6 +59,7 @@ public class PanelRotate : MonoBehaviour {
 		// done only ever goes from false to true.
 		if(!done){
 			done = true;
+			StartCoroutine (AwayCR ());
 		}
 	}
 

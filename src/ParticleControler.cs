@@ -122,7 +122,7 @@ public class ParticleControler : MonoBehaviour {
 			// The first rejected add fades the sound out. Clearing asrc keeps the fade from
 			// running again.
 			if (!added && asrc) {
-				HexControl.instance.FadeClipOut (asrc);
+				HexControl.instance.FadeClipOut (asrc, 0.5f);
 				asrc = null;
 			}
 				yield return new WaitForSeconds (delay);

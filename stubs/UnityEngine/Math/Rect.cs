@@ -1,0 +1,13 @@
+// Stand-in for Unity's Rect: position and size of a rectangle.
+using System;
+
+namespace UnityEngine
+{
+	[Serializable]
+	public struct Rect
+	{
+		public float x, y, width, height;
+
+		public Rect(float x, float y, float width, float height) { this.x = x; this.y = y; this.width = width; this.height = height; }
+	}
+}
