@@ -1,4 +1,3 @@
-using System;
 using UnityEngine;
 using UnityEngine.Audio;
 using UnityEngine.EventSystems;
@@ -35,13 +34,11 @@ public static class HexGameScene
 		SwipeControl swipe = SceneParts.Add<SwipeControl>("SwipeControl", null);
 		swipe.gearSwipeThreshold = 100;
 		swipe.malibuSwipeThreshold = 100;
-		swipe.pcSwipeThreshold = 100;
 		swipe.centreTapTimeLimit = 0.5f;
 
 		TextCamera textCam = SceneParts.Make("TextCamera", null, typeof(Camera), typeof(TextCamera)).GetComponent<TextCamera>();
 		textCam.cam = textCam.GetComponent<Camera>();
 		textCam.textObject = SceneParts.Add<TextMeshProUGUI>("Text", SceneParts.Add<Canvas>("Canvas", textCam.transform).transform);
-		textCam.targetMaterial = SceneParts.Mat("TextTarget");
 		textCam.numTextures = 16;
 		textCam.width = 1024;
 		textCam.height = 128;
@@ -77,7 +74,6 @@ public static class HexGameScene
 		// The grid: floaters and landed tiles are its children; its two meshes are animated.
 		GameObject hexGrid = SceneParts.Make("HexGrid", null);
 		hexGrid.transform.localScale = Vector3.one * GridScale;
-		hexGrid.layer = 16;
 		HexGridAnimator gridAnim = SceneParts.Add<HexGridAnimator>("HexGridMesh", hexGrid.transform);
 		gridAnim.gridSlim = SceneParts.Quad("GridSlim", gridAnim.transform);
 		gridAnim.gridFat = SceneParts.Quad("GridFat", gridAnim.transform);
@@ -107,7 +103,6 @@ public static class HexGameScene
 		messages.interLineDelay = 1.8f;
 		messages.flashDelay = 0.12f;
 		messages.buildDelay = 0.4f;
-		messages.pitchStep = 0.4f;
 
 		GameObject menuPivot = SceneParts.Make("MenuPanelPivot", null);
 		InGameMenu menu = SceneParts.Add<InGameMenu>("MenuPanel", menuPivot.transform);
@@ -206,7 +201,6 @@ public static class HexGameScene
 		hc.textAwayEffectGroup = new AudioMixerGroup { name = "TextAway" };
 		hc.effectGroup = new AudioMixerGroup { name = "Effects" };
 		hc.clip_tutorial_piece = SceneParts.Clip("tutorial_piece", 0.3f);
-		hc.clip_tutorial_piece_flash = SceneParts.Clip("tutorial_piece_flash", 0.3f);
 		hc.clip_select = SceneParts.Clip("select", 0.3f);
 		hc.clip_place = SceneParts.Clip("place", 0.3f);
 		hc.clip_nope_place = SceneParts.Clip("nope_place", 0.4f);
@@ -254,7 +248,6 @@ public static class HexGameScene
 		hc.maxLookY = 3.5f;
 		hc.floaterStartRange = 5;
 		hc.zoomSpeed = 10;
-		hc.thickness = 0.01f;
 		hc.powerUpOffset = new Vector3(0, 0, -0.3f);
 		hc.flipOverDuration = 2.43f;
 		hc.newStageEnergy = 50;
@@ -273,7 +266,6 @@ public static class HexGameScene
 		hc.tweak = 2;
 		hc.tweak1 = 40;
 		hc.tweak2 = 8;
-		hc.interLevelFadeColor = Color.black;
 		hc.infiniteModeSpeedUp = 2;
 		hc.infiniteModeSpeedUpStart = 20;
 		hc.infiniteStartSpawnInterval = 0.9f;
@@ -284,7 +276,6 @@ public static class HexGameScene
 		hc.infiniteModePieceTimeoutPeriod = 5;
 
 		// Curves: by legacy level (stage * 8 + level in stage) and by 0..1 progress.
-		hc.popCurve = Curve(0, 0, 0.6f, 1.2f, 1, 1);
 		hc.singlePieceProb = Curve(0, 0.7f, 55, 0.3f);
 		hc.prespawnFullness = Curve(0, 0.3f, 55, 0.5f);
 		hc.bumpCurve = Curve(0, 0, 0.3f, 1, 1, 0);
@@ -296,13 +287,15 @@ public static class HexGameScene
 		hc.numLineStages = new[] { 1, 1, 1, 2, 2, 3, 3 };
 		hc.colorLevels = new[] { new HexControl.ColorLevel { level = 0, num = 4 }, new HexControl.ColorLevel { level = 21, num = 5 } };
 		int[] levels = { 3, 5, 6, 7, 7, 8, 8 };
-		float[] bases = { 0.28f, 0.32f, 0.36f, 0.44f, 0.48f, 0.56f, 0.6f };
+		float[] bases = { 0.18f, 0.2f, 0.24f, 0.34f, 0.38f, 0.46f, 0.5f };
 		hc.difTweak = new DifTweak { stages = new DifTweak.Stage[levels.Length] };
 		for (int s = 0; s < levels.Length; s++)
 		{
 			hc.difTweak.stages[s] = new DifTweak.Stage { levels = new float[levels[s]] };
-			for (int l = 0; l < levels[s]; l++) hc.difTweak.stages[s].levels[l] = bases[s] + 0.02f * l;
+			for (int l = 0; l < levels[s]; l++) hc.difTweak.stages[s].levels[l] = bases[s] + 0.015f * l;
 		}
+		// The first level is the tutorial's: slow enough to grab a piece after being told to.
+		hc.difTweak.stages[0].levels[0] = 0.1f;
 		// In PowerUpType order; prob is the charge chance of a tile of that colour index.
 		hc.powerUps = new[] {
 			PowerUp("Blast", 0.15f, 50, 0), PowerUp("Twist", 0.1f, 10, 1), PowerUp("Freeze", 0.2f, 20, 2),

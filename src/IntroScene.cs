@@ -9,7 +9,7 @@ public static class IntroScene
 	{
 		SceneParts.AppStateObject();
 		OVRScreenFade2 fader;
-		OVRCameraRig rig = SceneParts.CameraRig(out fader);
+		SceneParts.CameraRig(out fader);
 		Bloom bloom = fader.gameObject.AddComponent<Bloom>();
 
 		IntroControl intro = SceneParts.Make("IntroControl", null, typeof(AudioSource), typeof(IntroControl)).GetComponent<IntroControl>();

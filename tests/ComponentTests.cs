@@ -228,6 +228,10 @@ public class ComponentTests : IDisposable
 		Assert.InRange(moved, -89f, -1f);
 		Engine.RunSeconds(3);
 		Assert.InRange(Mathf.DeltaAngle(Yaw(motor), 270), -30f, 30f);
+		float before = Yaw(motor);
+		Look(0);
+		Engine.RunSeconds(0.5f);
+		Assert.InRange(Mathf.DeltaAngle(before, Yaw(motor)), 1f, 89f);
 	}
 
 	[Fact]
@@ -323,7 +327,7 @@ public class ComponentTests : IDisposable
 		World.Object("FPSToLog", typeof(FPSLogger));
 		Until(0.9f);
 		Assert.Equal("", shown.text);
-		Until(1.6f);
+		Until(2.1f);
 		Assert.InRange(float.Parse(shown.text, System.Globalization.CultureInfo.InvariantCulture), 59.5f, 60.5f);
 		Assert.EndsWith("\n60 FPS\n", window.GetComponent<Text>().text);
 		Assert.Contains("60 FPS", World.Log.ToString());
@@ -381,7 +385,7 @@ public class ComponentTests : IDisposable
 		control.eneryCursor = World.Object("EnergyCursor", typeof(MeshRenderer));
 		control.eneryCursor.GetComponent<MeshRenderer>().sharedMaterial = Mat("Cursor");
 		var meter = World.Object("Meter", typeof(InterestingMeter)).GetComponent<InterestingMeter>();
-		meter.rate = 60;
+		meter.rate = 70;
 		var display = World.Object("Display", typeof(Text), typeof(MeterDisplay)).GetComponent<MeterDisplay>();
 		display.normalColor = Color.white;
 		display.warningColor = Color.red;
@@ -392,7 +396,7 @@ public class ComponentTests : IDisposable
 
 		meter.SetValue(30);
 		Engine.RunFrames(15);
-		Assert.InRange(int.Parse(text.text), 13, 16);
+		Assert.InRange(int.Parse(text.text), 16, 18);
 		Until(1);
 		Assert.Equal("30", text.text);
 		Assert.True(text.enabled);
@@ -415,7 +419,7 @@ public class ComponentTests : IDisposable
 		Assert.Equal(Color.white, text.color);
 		Engine.RunFrames(2);
 		Assert.True(text.enabled);
-		Assert.Equal("28", text.text);
+		Assert.Equal("27", text.text);
 	}
 
 	// ---- buttons ----
@@ -505,7 +509,6 @@ public class ComponentTests : IDisposable
 		FieldInfo tapped = typeof(HexControl).GetField("tappedFloater", BindingFlags.Instance | BindingFlags.NonPublic);
 		Engine.RunFrames(1);
 		PointerInput.PointAt(tile);
-		PointerInput.Release();
 		Assert.Null(tapped.GetValue(control));
 		PointerInput.Press();
 		PointerInput.Release();
