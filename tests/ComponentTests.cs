@@ -14,7 +14,11 @@ public class ComponentTests : IDisposable
 	public ComponentTests() { World.FreshSave(); }
 
 	// A component's exception is logged and the frame goes on, as in Unity: none may be thrown.
-	public void Dispose() { Assert.DoesNotContain("Exception", World.Log.ToString()); }
+	public void Dispose()
+	{
+		OVRCameraRig.HeadRotation = Quaternion.identity;
+		Assert.DoesNotContain("Exception", World.Log.ToString());
+	}
 
 	// An object built as a scene holds it: inactive while its fields are set, so that Awake and
 	// OnEnable see them; SetActive(true) wakes it.
@@ -50,14 +54,13 @@ public class ComponentTests : IDisposable
 	}
 
 	// The headset: a camera rig whose centre eye is the main camera, turned by the host's head.
-	static Camera Head()
+	static void Head()
 	{
 		var rig = new GameObject("OVRCameraRig");
 		GameObject eye = Child(rig, "CenterEyeAnchor", typeof(Camera));
 		eye.tag = "MainCamera";
 		rig.AddComponent<OVRCameraRig>();
 		Look(0);
-		return eye.GetComponent<Camera>();
 	}
 
 	static void Look(float yaw) { OVRCameraRig.HeadRotation = Quaternion.Euler(0, yaw, 0); }
@@ -255,7 +258,8 @@ public class ComponentTests : IDisposable
 	[Fact]
 	public void IntroRotatorFlipsBackAfterDoReset()
 	{
-		// The intro's clock: IntroControl's animTime, which the intro's own Update advances.
+		// The intro's clock is IntroControl's animTime; the intro itself stays off (its Start plays the
+		// whole intro) and the clock is moved on here as its Update would.
 		var control = World.Object("IntroControl", typeof(IntroControl)).GetComponent<IntroControl>();
 		control.enabled = false;
 		GameObject tile = World.Object("Tile", typeof(MeshRenderer), typeof(IntroRotator), typeof(FlyAway));
@@ -310,6 +314,48 @@ public class ComponentTests : IDisposable
 		Assert.Equal(1, OVRPlugin.gpuLevel);
 		Engine.RunFrames(1);
 		Assert.Same(Singleton<CPUGPUSpeedManager>.Instance, UnityEngine.Object.FindObjectOfType<CPUGPUSpeedManager>());
+	}
+
+	[Fact]
+	public void TextForTrailerPlaysItsMessageOnKeypadEnter()
+	{
+		World.Start("HexGame");
+		Engine.RunSeconds(1);
+		var trailer = World.Object("Trailer", typeof(TextForTrailer)).GetComponent<TextForTrailer>();
+		trailer.text = "COMING SOON";
+		trailer.hideCursor = true;
+		Func<FloatingText> line = () => UnityEngine.Object.FindObjectsOfType<FloatingText>().FirstOrDefault(t => t.message == "COMING SOON");
+		Engine.RunSeconds(1);
+		Assert.Null(line());
+		World.Run("key KeypadEnter");
+		Assert.NotNull(line());
+		Assert.Equal(4f, HexControl.instance.gazePointer.pointerDepthLimit);
+		Engine.RunSeconds(2.6f);
+		Assert.Equal(-1f, HexControl.instance.gazePointer.pointerDepthLimit);
+		Engine.RunSeconds(3);
+		Assert.Null(line());
+	}
+
+	[Fact]
+	public void MainMenuFadesOutThenLoadsTheChosenStage()
+	{
+		World.Start("HexGame");
+		Engine.RunSeconds(1);
+		HexControl first = HexControl.instance;
+		var fader = UnityEngine.Object.FindObjectOfType<OVRScreenFade2>();
+		var menu = World.Object("MainMenu", typeof(MainMenu)).GetComponent<MainMenu>();
+		menu.fader = fader;
+		Engine.RunFrames(1);
+		menu.StartGame(2);
+		Engine.RunSeconds(fader.fadeTime / 2);
+		Assert.InRange(fader.currentAlpha, 0.3f, 0.7f);
+		Assert.False(first.eneryCursor.activeSelf);
+		Assert.Same(first, HexControl.instance);
+		Engine.RunSeconds(fader.fadeTime / 2 + 0.1f);
+		Assert.NotSame(first, HexControl.instance);
+		Assert.True(menu == null);
+		Assert.Equal(3, AppState.instance.levelToLoad);
+		Assert.Equal(1, HexControl.instance.currentStage);
 	}
 
 	// ---- read-outs ----

@@ -1,8 +1,8 @@
+#define DEBUGDAEMON
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
-using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
@@ -13,6 +13,7 @@ using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
 
+// DEBUGDAEMON is defined as the game's build defines it, so the [Conditional] registrations are kept here.
 // One plugin for the class: SA_Singleton blocks Instance for the rest of the run once one is destroyed.
 // The USB-debugging-off plugin runs first and is dropped by the engine reset (it opened nothing).
 public sealed class DebugDaemonFixture : IDisposable
@@ -35,9 +36,9 @@ public sealed class DebugDaemonFixture : IDisposable
 		string dir = World.FreshSave();
 		Plugin = World.Object("DebugDaemonPlugin", typeof(DebugDaemonPlugin)).GetComponent<DebugDaemonPlugin>();
 		Plugin.IpFileName = Path.Combine(dir, "_debug_daemon.ip");
-		DebugDaemonTests.Api("Text", "Test", "score", new object[] { 1, "x" });
-		DebugDaemonTests.Api("Button", "Test", "ok", (Action<string[]>)(a => Got = a), new[] { "count", "1" });
-		DebugDaemonTests.Api("Toggle", "Test", "flag", (Func<bool>)(() => Flag), (Action<bool>)(v => Flag = v));
+		DebugDaemonAPI.Text("Test", "score", 1, "x");
+		DebugDaemonAPI.Button("Test", "ok", a => Got = a, "count", "1");
+		DebugDaemonAPI.Toggle("Test", "flag", () => Flag, v => Flag = v);
 		Engine.RunSeconds(2.5f);
 		StartLog = World.Log.ToString();
 	}
@@ -53,15 +54,6 @@ public class DebugDaemonTests : IClassFixture<DebugDaemonFixture>
 {
 	readonly DebugDaemonFixture fx;
 	public DebugDaemonTests(DebugDaemonFixture fx) { this.fx = fx; }
-
-	// DebugDaemonAPI is internal to the game and [Conditional("DEBUGDAEMON")] at its call sites, so it is called by reflection.
-	public static object Api(string name, params object[] args)
-	{
-		return typeof(DebugDaemonPlugin).Assembly.GetType("DebugDaemonAPI").GetMethods()
-			.Single(m => m.Name == name && m.GetParameters().Length == args.Length
-				&& m.GetParameters().Zip(args, (p, a) => p.ParameterType.IsInstanceOfType(a)).All(x => x))
-			.Invoke(null, args);
-	}
 
 	static string Invoke(string id, params string[] args)
 	{
@@ -134,7 +126,7 @@ public class DebugDaemonTests : IClassFixture<DebugDaemonFixture>
 	[Fact]
 	public void AFailingButtonRepliesWithItsException()
 	{
-		Api("Button", "Test", "fail", (Action<string[]>)(a => { throw new InvalidOperationException("boom"); }), new string[0]);
+		DebugDaemonAPI.Button("Test", "fail", a => { throw new InvalidOperationException("boom"); });
 		using (var c = new Client())
 		{
 			c.Send(Invoke("Test$fail"));
@@ -158,9 +150,9 @@ public class DebugDaemonTests : IClassFixture<DebugDaemonFixture>
 	public void QuickRegistrationsReachThePlugin()
 	{
 		string[] quick = null;
-		Assert.True((bool)Api("QToggle", "qt", true));
-		Api("QText", "q", new object[] { "hello", null });
-		Api("QButton", "qb", (Action<string[]>)(a => quick = a), 2);
+		Assert.True(DebugDaemonAPI.QToggle("qt", true));
+		DebugDaemonAPI.QText("q", "hello", null);
+		DebugDaemonAPI.QButton("qb", a => quick = a, 2);
 		using (var c = new Client())
 		{
 			JObject e = Elements(c.Next("SENDELEMENTS:"));
@@ -175,7 +167,7 @@ public class DebugDaemonTests : IClassFixture<DebugDaemonFixture>
 
 			c.Send(Invoke("Quick debug$qt", "false"));
 			Assert.Equal("INVOKEACTIONSUCCESS:Quick debug$qt", c.Next("INVOKEACTION"));
-			Assert.False((bool)Api("QToggle", "qt", true));
+			Assert.False(DebugDaemonAPI.QToggle("qt", true));
 		}
 	}
 

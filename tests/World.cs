@@ -30,6 +30,15 @@ public static class World
 		Engine.Start(scene);
 	}
 
+	// Starts the player loop again on the same save folder, as the game's next run would.
+	public static void Restart(string scene)
+	{
+		Log = new StringWriter();
+		Debug.output = Log;
+		Engine.Reset();
+		Engine.Start(scene);
+	}
+
 	// Runs host command lines and returns what they printed.
 	public static string Run(params string[] lines)
 	{

@@ -1,6 +1,7 @@
 // Stand-in for the Oculus platform service's core, entitlement check and callback pump: the core
-// starts on Initialize; the entitlement (licence) check always refuses; requests complete when
-// the engine's player loop calls the stand-in-only Callback.RunCallbacks on the next frame.
+// starts on Initialize (a new run, Engine.Reset, starts without it); the entitlement (licence)
+// check always refuses; requests complete when the engine's player loop calls the stand-in-only
+// Callback.RunCallbacks on the next frame.
 using System;
 using System.Collections.Generic;
 using Oculus.Platform.Models;
@@ -13,6 +14,7 @@ namespace Oculus.Platform
 
 		public static void Initialize(string appId = null) { initialized = true; }
 		public static bool IsInitialized() { return initialized; }
+		internal static void Reset() { initialized = false; }
 	}
 
 	public static class Entitlements

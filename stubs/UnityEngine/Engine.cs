@@ -54,16 +54,19 @@ namespace UnityEngine
 		public static bool QuitRequested { get; internal set; }
 		public static int LoadedScene { get; private set; } = -1;
 
-		// A clean world: every object dropped without messages, time and input back at zero.
+		// A clean world: every object dropped without messages; time, input and the headset back at the start.
 		public static void Reset()
 		{
 			foreach (GameObject g in gameObjects.Where(g => !g.transform.root.gameObject.isAsset).ToList()) { g.destroyed = true; g.components.ForEach(c => c.destroyed = true); }
 			gameObjects.Clear(); behaviours.Clear(); coroutines.Clear(); destroyQueue.Clear(); loads.Clear();
 			pendingLoad = -1; LoadedScene = -1; QuitRequested = false;
-			Time.Reset(); Input.Reset(); PlayerPrefs.Reload();
+			Time.Reset(); Input.Reset(); PlayerPrefs.Reload(); Oculus.Platform.Core.Reset();
+			OVRInput.SetActiveController(OVRInput.Controller.Touchpad);
+			OVRInput.LocalControllerRotation = OVRCameraRig.HeadRotation = Quaternion.identity;
+			OVRPlugin.userPresent = true;
 		}
 
-		// Runs the game's [RuntimeInitializeOnLoadMethod] starts once, then loads the scene.
+		// Runs the [RuntimeInitializeOnLoadMethod] starts of the game's assembly (Assembly-CSharp) once, then loads the scene.
 		public static void Start(string scene) { Init(); Start(SceneList.IndexOf(scene)); }
 		public static void Start(int scene) { Init(); Load(scene, false); }
 		static void Init()
@@ -71,9 +74,7 @@ namespace UnityEngine
 			if (!initialized)
 			{
 				initialized = true;
-				var assemblies = AppDomain.CurrentDomain.GetAssemblies().ToList();
-				try { assemblies.Add(Assembly.Load("Assembly-CSharp")); } catch (System.IO.FileNotFoundException) { }
-				foreach (MethodInfo m in assemblies.Distinct().SelectMany(a => a.GetTypes())
+				foreach (MethodInfo m in Assembly.Load("Assembly-CSharp").GetTypes()
 					.SelectMany(t => t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
 					.Where(m => m.IsDefined(typeof(RuntimeInitializeOnLoadMethodAttribute))))
 					m.Invoke(null, null);
