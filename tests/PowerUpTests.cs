@@ -10,7 +10,8 @@ public class PowerUpTests
 {
 	static HexControl hc { get { return HexControl.instance; } }
 
-	// A stage picked in the level select of a save with stage 4 unlocked.
+	// A stage picked in the level select of a save with FIVE unlocked (stages named as the panels
+	// and the HUD number them, ONE to FIVE).
 	static void Stage(string panel)
 	{
 		World.Start("HexGame", ("UNLOCKED_STAGE", 4));
@@ -50,7 +51,7 @@ public class PowerUpTests
 	// Looks at the cell of an incoming floater of that many parts, away from column col, and taps.
 	static HexFloater Grab(int parts, int col = 0)
 	{
-		while (true)
+		for (int n = 0; n < 300; n++)
 		{
 			for (int x = 0; x < 30; x++) for (int y = 0; y < 6; y++)
 			{
@@ -64,6 +65,15 @@ public class PowerUpTests
 			}
 			World.Run("frames 10");
 		}
+		Assert.Fail("nothing to grab");
+		return null;
+	}
+
+	// Runs frames until done (a minute of game time at most).
+	static void Until(System.Func<bool> done)
+	{
+		for (int i = 0; i < 720 && !done(); i++) World.Run("frames 5");
+		Assert.True(done());
 	}
 
 	// A line up column col: a single tile is grabbed, its colour is laid up the column with the
@@ -219,18 +229,18 @@ public class PowerUpTests
 		World.Run("point BlastButton", "down", "wait 1.6", "up", "point none");
 		Assert.Equal(0, hc.currentEnergy);
 		MakeLine();
-		PlanetPanelControl map = null;
-		while (map == null) { World.Run("frames 5"); map = Object.FindObjectOfType<PlanetPanelControl>(); }
+		Until(() => Object.FindObjectOfType<PlanetPanelControl>() != null);
+		PlanetPanelControl map = Object.FindObjectOfType<PlanetPanelControl>();
 		Assert.Contains("New stage energy 0 -> 50", World.Log.ToString());
 		var drawn = new List<int> { 0 };
 		var texts = new List<string>();
-		while (!map.text.text.Contains("TAP TO CONTINUE"))
+		Until(() =>
 		{
-			World.Run("frames 5");
 			int n = Object.FindObjectsOfType<PixelPlanet>().Count(p => p.GetComponent<SpriteRenderer>().sprite != null);
 			if (n != drawn.Last()) drawn.Add(n);
 			texts.Add(map.text.text);
-		}
+			return map.text.text.Contains("TAP TO CONTINUE");
+		});
 		Assert.Equal(new[] { 0, 1, 2, 3 }, drawn);
 		Assert.Contains(texts, t => t.Length > 0 && t.Length < 20);
 		Assert.StartsWith("You've rescued the system from\nthe Hexoids!\n", map.text.text);
@@ -300,11 +310,11 @@ public class PowerUpTests
 		PlayUntil(null, () => Object.FindObjectOfType<PanelRotate>() != null);
 		PanelRotate panel = Object.FindObjectOfType<PanelRotate>();
 		var angles = new List<float>();
-		while (!panel.hasArrived) { World.Run("frames 5"); angles.Add(panel.panelRotator.localEulerAngles.y); }
+		Until(() => { angles.Add(panel.panelRotator.localEulerAngles.y); return panel.hasArrived; });
 		Assert.Contains(angles, a => a > 190 && a < 350);
 		Assert.Equal(0, angles.Last());
 		var map = panel.GetComponent<PlanetPanelControl>();
-		while (!map.text.text.Contains("TAP TO CONTINUE")) World.Run("frames 5");
+		Until(() => map.text.text.Contains("TAP TO CONTINUE"));
 		Transform icon = GameObject.Find("CurrentPlanet(Clone)").transform;
 		Vector3 from = icon.position;
 		World.Run("tap", "wait 1.1");
