@@ -120,9 +120,9 @@ public static class HexGameScene
 		SlowButton blast = Button("BlastButton", gantry.transform, -0.35f);
 		SlowButton restart = Button("RestartButton", gantry.transform, 0.35f);
 		Transform canvas = SceneParts.Add<Canvas>("Canvas", gantry.transform).transform;
-		Text energyCounter = Label("EnergyCounter", canvas, "0");
-		Text levelCounter = Label("LevelCounter", canvas, "1-1");
-		Text levelLabel = Label("LevelLabel", canvas, "LEVEL");
+		Text energyCounter = SceneParts.UIText("EnergyCounter", canvas, "0");
+		Text levelCounter = SceneParts.UIText("LevelCounter", canvas, "1-1");
+		Text levelLabel = SceneParts.UIText("LevelLabel", canvas, "LEVEL");
 		InterestingMeter meter = SceneParts.Add<InterestingMeter>("EnergyMeter", gantry.transform);
 		meter.rate = 40;
 		meter.meters = new[] { Meter("ChargeMeter", meter.transform, false), Meter("HudChargeMeter", hudCursor.transform, true) };
@@ -358,13 +358,6 @@ public static class HexGameScene
 		b.idleOffset = 0.5f;
 		b.fillTime = 1.5f;
 		return b;
-	}
-
-	static Text Label(string name, Transform parent, string text)
-	{
-		Text t = SceneParts.Add<Text>(name, parent);
-		t.text = text;
-		return t;
 	}
 
 	static MeterDisplay Meter(string name, Transform parent, bool hud)

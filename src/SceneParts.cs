@@ -32,6 +32,13 @@ public static class SceneParts
 		return Prefab.Make(Make(name, null, components));
 	}
 
+	public static UnityEngine.UI.Text UIText(string name, Transform parent, string text)
+	{
+		UnityEngine.UI.Text t = Add<UnityEngine.UI.Text>(name, parent);
+		t.text = text;
+		return t;
+	}
+
 	public static Material Mat(string name)
 	{
 		return new Material(Shader.Find("Standard")) { name = name };

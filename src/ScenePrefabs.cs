@@ -40,13 +40,6 @@ public static class ScenePrefabs
 		return t;
 	}
 
-	static Text UIText(string name, Transform parent, string text)
-	{
-		Text t = SceneParts.Add<Text>(name, parent);
-		t.text = text;
-		return t;
-	}
-
 	static void OnClick(GameObject go, Component target, string method)
 	{
 		go.AddComponent<BoxCollider>();
@@ -89,7 +82,7 @@ public static class ScenePrefabs
 		fly.approachCurve = AnimationCurve.EaseInOut(0, 1, 1, 0);
 		SceneParts.Quad("Panel", go.transform).transform.localScale = new Vector3(1.5f, 0.8f, 1f);
 		Transform canvas = SceneParts.Make("Canvas", go.transform, typeof(Canvas)).transform;
-		UIText("Text", canvas, "");
+		SceneParts.UIText("Text", canvas, "");
 		SceneParts.Add<Image>("Image", canvas);
 		OnClick(go, go.GetComponent<LevelSelectTarget>(), "OnClick");
 		return go;
@@ -228,7 +221,7 @@ public static class ScenePrefabs
 		sa.panel = SceneParts.Quad("Panel", sa.panelRotator).gameObject;
 		sa.canvas = SceneParts.Make("Canvas", sa.panel.transform, typeof(Canvas));
 		sa.viewHeadings = new string[] { "AROUND ME", "FRIENDS", "TOP SCORES" };
-		sa.viewHeading = UIText("Heading", sa.canvas.transform, sa.viewHeadings[0]);
+		sa.viewHeading = SceneParts.UIText("Heading", sa.canvas.transform, sa.viewHeadings[0]);
 		sa.viewHeading.transform.localPosition = new Vector3(0, 170f, 0);
 		sa.textPrefab = Prefab("ScoreText", typeof(Text));
 		sa.rotateInCurve = TurnCurve();
