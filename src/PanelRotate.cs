@@ -28,9 +28,11 @@ public class PanelRotate : MonoBehaviour {
 	// Update is called once per frame
 	void Update () {
 		// Input only dismisses the panel once the rotate-in has finished.
-		if(Input.GetKeyDown(KeyCode.Space) || HexControl.instance.GetInputButtonDown()){
-			if(hasArrived){
-				Dismiss();
+		if (dismissable) {
+			if(Input.GetKeyDown(KeyCode.Space) || HexControl.instance.GetInputButtonDown()){
+				if(hasArrived){
+					Dismiss();
+				}
 			}
 		}
 	}

@@ -88,8 +88,8 @@ public static class ScenePrefabs
 		return go;
 	}
 
-	// The system map panel; HexControl puts a stage's map objects into its controlsPanel, here the
-	// rotator, so that they turn away with the panel on a tap while the map's flow runs on.
+	// The system map panel; HexControl puts a stage's map objects into its controlsPanel. It is not
+	// dismissable: its flow is driven by its own taps.
 	public static GameObject PlanetMap()
 	{
 		GameObject go = Prefab("PlanetMap", typeof(PlanetPanelControl), typeof(PanelRotate));
@@ -97,7 +97,7 @@ public static class ScenePrefabs
 		Transform panel = SceneParts.Make("ControlsPanel", rotator).transform;
 		SceneParts.Quad("Grid", panel);
 		PlanetPanelControl pc = go.GetComponent<PlanetPanelControl>();
-		pc.controlsPanel = rotator;
+		pc.controlsPanel = panel;
 		pc.text = Label("MapText", rotator, "");
 		pc.text.transform.localPosition = new Vector3(0, -0.25f, 0);
 		pc.hexedIconPrefab = Prefab("hexedPlanet", typeof(SpriteRenderer));

@@ -299,11 +299,11 @@ public class PowerUpTests
 		}
 	}
 
-	// Job 14: the map's PanelRotate turns its panel in; a tap once it has arrived turns it away
-	// and hides the panel while the map's flow goes on: the current icon moves on, the next level
-	// starts.
+	// Job 14: the map's PanelRotate turns its panel in; not dismissable, it stays facing the player,
+	// the map objects shown on its panel, through the tap to continue while the current icon moves
+	// on; the next level starts.
 	[Fact]
-	public void MapPanelTurnsInThenAwayOnATapWhileTheMapGoesOn()
+	public void MapPanelTurnsInAndStaysThroughItsTapWhileTheMapGoesOn()
 	{
 		Level(1);
 		MakeLine();
@@ -314,14 +314,37 @@ public class PowerUpTests
 		Assert.Contains(angles, a => a > 190 && a < 350);
 		Assert.Equal(0, angles.Last());
 		var map = panel.GetComponent<PlanetPanelControl>();
+		Assert.Same(panel.panel.transform, map.mapObjects.parent);
 		Until(() => map.text.text.Contains("TAP TO CONTINUE"));
 		Transform icon = GameObject.Find("CurrentPlanet(Clone)").transform;
 		Vector3 from = icon.position;
-		World.Run("tap", "wait 1.1");
-		Assert.False(panel.panel.activeSelf);
-		Assert.Equal(180, panel.panelRotator.localEulerAngles.y, 1);
-		World.Run("wait 2");
+		World.Run("tap", "wait 3");
+		Assert.True(panel.panel.activeInHierarchy);
+		Assert.Equal(0, panel.panelRotator.localEulerAngles.y);
 		Assert.NotEqual(from, icon.position);
 		PlayUntil("LevelCounter: 1-3");
+	}
+
+	// A dismissable PanelRotate, as a caller sets one up: a tap before it has arrived does nothing;
+	// a tap after turns it away to the other side and hides its panel.
+	[Fact]
+	public void DismissablePanelIgnoresATapUntilItArrivesThenTurnsAway()
+	{
+		Level(1);
+		GameObject go = World.Object("Panel");
+		Transform rotator = World.Object("ControlPanelRotator").transform;
+		GameObject panel = World.Object("ControlsPanel");
+		rotator.SetParent(go.transform);
+		panel.transform.SetParent(rotator);
+		PanelRotate pr = go.AddComponent<PanelRotate>();
+		pr.dismissable = true;
+		pr.rotateInCurve = AnimationCurve.EaseInOut(0, 1, 1, 0);
+		pr.rotateDuration = 1;
+		World.Run("frames 10", "tap", "wait 1");
+		Assert.True(pr.hasArrived);
+		Assert.Equal(0, rotator.localEulerAngles.y);
+		World.Run("tap", "wait 1.1");
+		Assert.False(panel.activeSelf);
+		Assert.InRange(rotator.localEulerAngles.y, 179f, 181f);
 	}
 }
