@@ -27,8 +27,8 @@ public class CircularMotion : MonoBehaviour
 	private void Update()
 	{
 
-		// The angle advances once per frame and is read as degrees below.
-		angle += speed;
+		// The angle advances by speed radians a second and is read as degrees below.
+		angle += speed * Mathf.Rad2Deg * Time.deltaTime;
 
 		Vector3 pos = transform.position;
 

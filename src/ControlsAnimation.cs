@@ -207,6 +207,7 @@ public class ControlsAnimation : ControlsAnimationBase {
 				if (done)
 					break;
 			}
+			yield return null;
 		}
 	}
 

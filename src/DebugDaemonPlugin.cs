@@ -94,7 +94,7 @@ public class DebugDaemonPlugin : Singleton<DebugDaemonPlugin>
     {
         try
         {
-            tcpListener = new TcpListener(IPAddress.Any, DebugDaemonConstants.deviceHostPort);
+            tcpListener = new TcpListener(IPAddress.Loopback, DebugDaemonConstants.deviceHostPort);
         }
         catch(System.Exception e)
         {
@@ -193,6 +193,8 @@ public class DebugDaemonPlugin : Singleton<DebugDaemonPlugin>
     protected override void OnSingletonDestroy()
     {
         NetworkTransport.Shutdown();
+        if (tcpClient != null) tcpClient.Close();
+        if (tcpListener != null) tcpListener.Stop();
     }
 
     public void SendSocketMessage(string message)
@@ -201,13 +203,12 @@ public class DebugDaemonPlugin : Singleton<DebugDaemonPlugin>
 
         byte error;
 
-        byte[] buffer = new byte[DebugDaemonConstants.COMMUNICATION_BUFFER_SIZE];
-
-        Stream stream = new MemoryStream(buffer);
+        MemoryStream stream = new MemoryStream(DebugDaemonConstants.COMMUNICATION_BUFFER_SIZE);
         BinaryFormatter formatter = new BinaryFormatter();
         formatter.Serialize(stream, message);
+        byte[] buffer = stream.GetBuffer();
 
-        NetworkTransport.Send(socketId, connectionId, myReliableChannelId, buffer, DebugDaemonConstants.COMMUNICATION_BUFFER_SIZE, out error);
+        NetworkTransport.Send(socketId, connectionId, myReliableChannelId, buffer, buffer.Length, out error);
     }
 
     public void SendSocketMessageTCP(string message)
@@ -291,8 +292,8 @@ public class DebugDaemonPlugin : Singleton<DebugDaemonPlugin>
             string recData = tcpReceivedData.Substring(0, indexOfNewline);
             Debug.Log("incoming tcp message received: " + recData);
 
-            ProcessMessage(recData);
             tcpReceivedData = tcpReceivedData.Substring(indexOfNewline + 1);
+            ProcessMessage(recData);
         }
             
     }
@@ -303,6 +304,7 @@ public class DebugDaemonPlugin : Singleton<DebugDaemonPlugin>
         {
             if (tcpListener != null && tcpListener.Pending()) {
 
+                if (tcpClient != null) tcpClient.Close();
                 tcpClient = tcpListener.AcceptTcpClient();
                 tcpStream = tcpClient.GetStream();
 

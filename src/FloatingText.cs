@@ -148,13 +148,13 @@ public class FloatingText : MonoBehaviour
     }
 
     /// <summary>
-    /// The text texture is requested again when focus returns, always at scale 1.
+    /// The text texture is requested again when focus returns, at the scale it was made with.
     /// </summary>
     private void OnApplicationFocus(bool focus)
     {
         if (focus)
         {
-            rt = textCamera.GetTextureWithText(message, textPool, 1);
+            rt = textCamera.GetTextureWithText(message, textPool, tapMessage ? 0.8f : 1);
             meshRenderer.material.SetTexture("_MainTex", rt);
         }
     }

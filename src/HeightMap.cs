@@ -46,19 +46,20 @@ public class HeightMap : MonoBehaviour
 			{
 				for (int posX = (posY + halfStep) % (steps); posX < size - 1; posX += steps)
 				{
-					// Indices wrap with % size, so edge points average with values from the
-					// opposite side of the grid.
-					double average = map[(posY - halfStep + size) % size, posX] + map[(posY + halfStep) % size, posX] + map[posY, (posX + halfStep) % size] + map[posY, (posX - halfStep + size) % size];
+					// Indices wrap with % (size - 1), so edge points average with values from the
+					// opposite side of the grid, and the last row and column copy the first.
+					double average = map[(posY - halfStep + size - 1) % (size - 1), posX] + map[(posY + halfStep) % (size - 1), posX] + map[posY, (posX + halfStep) % (size - 1)] + map[posY, (posX - halfStep + size - 1) % (size - 1)];
 					average = average / 4;
 					int randomNum = UnityEngine.Random.Range(-randomRange, randomRange + 1);
 
-					map[posY + halfStep, posX + halfStep] = (int)average + randomNum;
+					map[posY, posX] = (int)average + randomNum;
+					if (posY == 0) map[size - 1, posX] = map[posY, posX];
+					if (posX == 0) map[posY, size - 1] = map[posY, posX];
 				}
 			}
 
-			// The (int) cast truncates. Roughness in [0,1) keeps the factor at 1, and roughness 1
-			// doubles the range each pass.
-			randomRange *= (int)Mathf.Pow(2f, roughness);
+			// The range shrinks by 2^-roughness each pass, truncated: roughness 1 halves it.
+			randomRange = (int)(randomRange * Mathf.Pow(2f, -roughness));
 		}
 
 		return map;

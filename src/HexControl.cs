@@ -1864,7 +1864,7 @@ public class HexControl : MonoBehaviour {
 					Vector3 vv = GetCentre (x, y);
 					
 					float val = Vector3.Dot (vv.normalized, GetControllerForward());
-					if (val > Mathf.Cos(destructEffectAngle))
+					if (val > Mathf.Cos(destructEffectAngle * Mathf.Deg2Rad))
 					{
 						CellInfo cell = GetCell(x, y);
 						if (!cell.used)
@@ -3238,6 +3238,7 @@ public class HexControl : MonoBehaviour {
 		currentLineTarget = numLines;
 		
 		linesMadeThisLevel = new List<Vector2[]>();
+		lineNotPossible = false;
 		if (infiniteMode) {
 			spawnInterval = infiniteStartSpawnInterval;
 			approachSpeed = infiniteStartApproachSpeed;

@@ -285,7 +285,7 @@ public class HexFloater: MonoBehaviour {
 
     public void SetZoomToDistance(float ztd) {
         // The zoom target can only move closer; later requests farther out are ignored.
-        if (ztd < distance) 
+        if (ztd < zoomToDistance) 
             zoomToDistance = ztd;
     }
 
@@ -391,7 +391,10 @@ public class HexFloater: MonoBehaviour {
             HexControl.instance.NotifyFloaterGone(cell, this);
             if(collidersEnabled) {
                 foreach (Transform child in transform) {
-                    child.GetComponent<SphereCollider>().enabled = false;
+                    // A crosshair added after the colliders has none.
+                    SphereCollider sc = child.GetComponent<SphereCollider>();
+                    if (sc)
+                        sc.enabled = false;
                 }
             }
 

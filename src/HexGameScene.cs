@@ -258,7 +258,7 @@ public static class HexGameScene
 		hc.blastRefillMinDistance = 0.3f;
 		hc.longLineMessageTrigger = 9;
 		hc.helpPercentage = 0.6f;
-		hc.destructEffectAngle = 0.5f; // radians: HexControl takes Mathf.Cos of it
+		hc.destructEffectAngle = 30;
 		hc.maxFullEmissionChargeSystems = 8;
 		hc.fadeOutTime = 1.5f;
 		hc.malibuRotateStep = 60;

@@ -53,6 +53,7 @@ public class HexGridAnimator : MonoBehaviour
     public float makeLineIntensity;
 
     private bool doingEnding = false;
+    private Coroutine cooling;
 
     // Use this for initialization
     private void Start()
@@ -154,7 +155,7 @@ public class HexGridAnimator : MonoBehaviour
             // Cooling starts only once per animation, and never after the ending has begun.
             if (t > animPeriod && !doingEnding)
             {
-                StartCoroutine(CoolGrid());
+                cooling = StartCoroutine(CoolGrid());
                 animating = false;
             }
         }
@@ -186,12 +187,15 @@ public class HexGridAnimator : MonoBehaviour
     }
 
     /// <summary>
-    /// Turning animation on restarts the clock and resets animTime to 0 on every material.
+    /// Turning animation on restarts the clock, stops a running cool-down and resets animTime to 0
+    /// on every material.
     /// </summary>
     public void SetAnimating(bool a)
     {
         if (a)
         {
+            if (cooling != null)
+                StopCoroutine(cooling);
             gridAnimStartTime = Time.time;
             SetFloatOnAllMats("animTime", 0);
         }

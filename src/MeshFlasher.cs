@@ -20,6 +20,8 @@ public class MeshFlasher : MonoBehaviour {
 
         c = GetComponent<Canvas>();
 
+        // OnEnable has already started one on the first enable; this one replaces it.
+        StopAllCoroutines();
         StartCoroutine(flasher());
     }
 

@@ -245,7 +245,7 @@ public class PlanetPanelControl : MonoBehaviour
 
     public IEnumerator AnimateCR(bool skippable = false)
     {
-        if(!currentTransform)
+        if(!currentTransform || !target)
         {
             yield return null;
             yield break;

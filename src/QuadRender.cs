@@ -30,6 +30,7 @@ public class QuadRender : MonoBehaviour
         RenderTexture.active = null; //can help avoid errors 
 
         var bytes = virtualPhoto.EncodeToPNG();
+        Destroy(virtualPhoto);
         // Every call overwrites the same file under Application.dataPath.
         File.WriteAllBytes(OurTempSquareImageLocation(), bytes);
     }

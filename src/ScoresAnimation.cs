@@ -58,10 +58,11 @@ public class ScoresAnimation : MonoBehaviour
     bool builtWithData = false;
     void Update()
     {
-        // Rebuilds once the current view's data arrives after a build that had none. builtWithData
+        // Rebuilds once the current view's data arrives after a build that had none; the panel's
+        // swing-in ends with the first build. builtWithData
         // stops repeat rebuilds, and the buildingScoreTable check avoids starting a second build
         // alongside a running one.
-        if(!builtWithData 
+        if(hasArrived && !builtWithData 
           && scoreData[currentReqView].received
             && !buildingScoreTable)
         {
@@ -125,8 +126,9 @@ public class ScoresAnimation : MonoBehaviour
         if (req != null)
         {
             Debug.Log("Have req");
-            req.OnComplete((Message<LeaderboardEntryList> msg)=> { ScoreTableCallback(msg, r); });
-            while (scoreData[rqId].received == false)
+            bool answered = false;
+            req.OnComplete((Message<LeaderboardEntryList> msg)=> { ScoreTableCallback(msg, r); answered = true; });
+            while (!answered)
             {
                 yield return null;
             }

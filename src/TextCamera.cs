@@ -77,12 +77,20 @@ public class TextCamera : MonoBehaviour
             for (int i = 0; i < numTextures; ++i)
             {
                 // for now, allaocating render textures up front; if Unity objects to this, we can change the classes to have deferred constructors
-                texturePools[p].renderTex[i].rt = new RenderTexture(width, height, 24, textureFormat, RenderTextureReadWrite.Linear);
-                texturePools[p].renderTex[i].rt.antiAliasing = 1;
+                texturePools[p].renderTex[i].rt = new RenderTexture(width, height, depthBits, textureFormat, RenderTextureReadWrite.Linear);
+                texturePools[p].renderTex[i].rt.antiAliasing = antiAliasingSamples;
                 texturePools[p].renderTex[i].waitingForRender = false;
                 texturePools[p].renderTex[i].text = string.Empty;
             }
         }
+    }
+
+    void OnDestroy()
+    {
+        foreach (TexturePool pool in texturePools)
+            if (pool != null)
+                foreach (TextureInfo t in pool.renderTex)
+                    Destroy(t.rt);
     }
 
     // gets a render texture containg an image with the given text

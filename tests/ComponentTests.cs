@@ -93,7 +93,7 @@ public class ComponentTests : IDisposable
 		orbiter.orbitTime = 5;
 		orbiter.clockWise = true;
 		Engine.RunFrames(30);
-		float angle = -30 * 2 * Mathf.PI / 5 * Mathf.Deg2Rad;
+		float angle = -0.5f * 2 * Mathf.PI / 5;
 		Near(new Vector3(1 + 3 * Mathf.Cos(angle), 1 + 3 * Mathf.Sin(angle), 0), orbiter.transform.position);
 		anchor.transform.position = new Vector3(-5, 2, 0);
 		Engine.RunFrames(1);
@@ -557,6 +557,11 @@ public class ComponentTests : IDisposable
 		PointerInput.PointAt(tile);
 		Assert.Null(tapped.GetValue(control));
 		PointerInput.Press();
+		PointerInput.PointAt(null);
+		PointerInput.Release();
+		Assert.Null(tapped.GetValue(control));
+		PointerInput.PointAt(tile);
+		PointerInput.Press();
 		PointerInput.Release();
 		Assert.Same(floater.GetComponent<HexFloater>(), tapped.GetValue(control));
 		PointerInput.PointAt(null);
@@ -746,6 +751,11 @@ public class ComponentTests : IDisposable
 		Vector4 centre = fat.GetVector("centre");
 		Near(new Vector3(50, 0, 0), new Vector3(centre.x, centre.y, centre.z));
 		Assert.True(grid.gridFat.enabled && !grid.gridSlim.enabled);
+		// A surge while the last one cools: the old cool-down stops, the new surge keeps its grid.
+		Engine.RunSeconds(1.25f);
+		grid.Surge();
+		Engine.RunSeconds(1.5f);
+		Assert.True(grid.gridFat.enabled);
 
 		grid.StartCoroutine(grid.DoEnding());
 		Material ending = grid.gridFat.sharedMaterial;

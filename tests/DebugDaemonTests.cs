@@ -39,14 +39,20 @@ public sealed class DebugDaemonFixture : IDisposable
 		DebugDaemonAPI.Text("Test", "score", 1, "x");
 		DebugDaemonAPI.Button("Test", "ok", a => Got = a, "count", "1");
 		DebugDaemonAPI.Toggle("Test", "flag", () => Flag, v => Flag = v);
+		// Past the fixed buffer: the sync with no TCP client goes out through the transport.
+		DebugDaemonAPI.Text("Test", "long", new string('x', 20000));
 		Engine.RunSeconds(2.5f);
 		StartLog = World.Log.ToString();
+	}
+
+	public TcpListener Listener
+	{
+		get { return (TcpListener)typeof(DebugDaemonPlugin).GetField("tcpListener", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Plugin); }
 	}
 
 	public void Dispose()
 	{
 		UnityEngine.Object.DestroyImmediate(Plugin.gameObject);
-		((TcpListener)typeof(DebugDaemonPlugin).GetField("tcpListener", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Plugin))?.Stop();
 	}
 }
 
@@ -105,6 +111,7 @@ public class DebugDaemonTests : IClassFixture<DebugDaemonFixture>
 		Assert.Contains("Listening on port 8891", fx.StartLog);
 		Assert.Contains("Connection success!", fx.StartLog);
 		Assert.DoesNotContain("Exception", fx.StartLog);
+		Assert.Equal(IPAddress.Loopback, ((IPEndPoint)fx.Listener.LocalEndpoint).Address);
 		using (var c = new Client())
 		{
 			JObject e = Elements(c.Next("SENDELEMENTS:"));
@@ -134,12 +141,15 @@ public class DebugDaemonTests : IClassFixture<DebugDaemonFixture>
 		}
 	}
 
+	// An unknown id, a toggle value that is no boolean and a line that is no JSON each go, once.
 	[Fact]
-	public void AnUnknownIdIsLoggedAndIgnored()
+	public void AnUnknownIdOrABadLineIsLoggedAndIgnored()
 	{
 		using (var c = new Client())
 		{
 			c.Send(Invoke("Test$nothing", "1"));
+			c.Send(Invoke("Test$flag", "maybe"));
+			c.Send("INVOKEACTION:{");
 			c.Send(Invoke("Test$ok", "7"));
 			Assert.Equal("INVOKEACTIONSUCCESS:Test$ok", c.Next("INVOKEACTION"));
 			Assert.Contains("Could not find action with id=Test$nothing", World.Log.ToString());

@@ -22,6 +22,12 @@ public class LibraryTests
 		int[,] map = HeightMap.DiamondSquare(100, 0.5f);
 		Assert.Equal(129, map.GetLength(0));
 		Assert.Equal(128, map[0, 0]);
+		// The last row and column wrap onto the first; the edges sit as high as the rest; the noise
+		// shrinks pass by pass, so neighbours stay close.
+		for (int i = 0; i < 129; i++) Assert.True(map[128, i] == map[0, i] && map[i, 128] == map[i, 0]);
+		double edge = Enumerable.Range(0, 129).Average(i => map[0, i] + map[i, 0]) / 2;
+		Assert.InRange(edge - map.Cast<int>().Average(), -15, 15);
+		Assert.InRange(Enumerable.Range(0, 128 * 129).Average(k => Math.Abs(map[k / 128, k % 128] - map[k / 128, k % 128 + 1])), 0, 20);
 		float[,] normal = HeightMap.Normalize(map);
 		Assert.Equal(0f, normal.Cast<float>().Min());
 		Assert.Equal(1f, normal.Cast<float>().Max());

@@ -305,5 +305,12 @@ public class PlayTests : System.IDisposable
 		World.Run("wait 1");
 		Assert.Contains("Piece Timeout", Log);
 		Assert.True(!Held && f == null && !H.GetCell(20, 1).occupied);
+
+		// A crosshair put on a piece that has its colliders already goes when the piece lands.
+		f = H.SpawnFloaterScripted(25, 1, 1, new[] { 2 }, 0, 0.5f);
+		World.Run("frames 2");
+		GameObject crosshair = f.AddCrosshair();
+		World.Run("wait 8");
+		Assert.True(f == null && crosshair == null && H.GetCell(25, 1).occupied);
 	}
 }

@@ -299,6 +299,20 @@ public class PowerUpTests
 		}
 	}
 
+	// Job 14: a diagram that runs on, not once only, with no rotation display and Freeze still
+	// locked hands each frame back to the game; dismissed, it goes.
+	[Fact]
+	public void ControlsDiagramWithNothingUnlockedToShowLetsTheGameRun()
+	{
+		Level(1);
+		ControlsAnimationBase diagram = hc.SummonControlDiagram();
+		diagram.showRotation = false;
+		Assert.True(System.Threading.Tasks.Task.Run(() => World.Run("wait 3")).Wait(20000));
+		hc.DismissControlDiagram();
+		World.Run("wait 3");
+		Assert.True(diagram == null);
+	}
+
 	// Job 14: the map's PanelRotate turns its panel in; not dismissable, it stays facing the player,
 	// the map objects shown on its panel, through the tap to continue while the current icon moves
 	// on; the next level starts.
