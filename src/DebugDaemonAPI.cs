@@ -56,7 +56,7 @@ class DebugDaemonAPI
     {
         if (!pluginPermitted) return;
 
-        Singleton<DebugDaemonPlugin>.Instance.RegisterElement(group, id, new DebugDaemonElementButton(action, argDescriptions)); ;
+        Singleton<DebugDaemonPlugin>.Instance.RegisterElement(group, id, new DebugDaemonElementButton(action, argDescriptions));
     }
 
 

@@ -2,7 +2,7 @@ using UnityEngine;
 
 public class FlyAway : MonoBehaviour
 {
-    private UnityEngine.Vector3 axis;
+    private Vector3 axis;
     private float spinSpeed;
     private float startTime;
 

@@ -1038,10 +1038,8 @@ public class HexControl : MonoBehaviour {
 			
 			Quaternion combinedH = leanQuat * flip * selectedFloater.GetLocalQuat () * shakeQuat;
 			
-			Quaternion normalisedQuat = combinedH;
-			
 			selectedFloater.transform.localPosition = outp;
-			selectedFloater.transform.localRotation = normalisedQuat;			
+			selectedFloater.transform.localRotation = combinedH;			
 			
 			currentX =
 				(int)(
@@ -1684,7 +1682,7 @@ public class HexControl : MonoBehaviour {
 			if (ignorePrespawned && cell.prespawned)
 				return false;
 
-			MeshRenderer meshRenderer = (MeshRenderer)cell.cellObject.transform.Find("GameObject").GetComponent<MeshRenderer>();
+			MeshRenderer meshRenderer = cell.cellObject.transform.Find("GameObject").GetComponent<MeshRenderer>();
 			if (meshRenderer)
 			{
 				meshRenderer.material = hexMaterial;
@@ -2324,7 +2322,7 @@ public class HexControl : MonoBehaviour {
 				
 			foreach (HexControl.CellInfo cell in cells) {
 				cell.used = true;
-				MeshRenderer meshRenderer = (MeshRenderer)cell.cellObject.transform.Find("GameObject").GetComponent<MeshRenderer>();
+				MeshRenderer meshRenderer = cell.cellObject.transform.Find("GameObject").GetComponent<MeshRenderer>();
 				if (meshRenderer)
 				{
 					meshRenderer.material = hexMaterialFlash;
@@ -2434,7 +2432,7 @@ public class HexControl : MonoBehaviour {
 				var obj = CellMap[i,j].cellObject;
 				if (obj)
 				{
-					MeshRenderer meshRenderer = (MeshRenderer)obj.transform.Find("GameObject").GetComponent<MeshRenderer>();
+					MeshRenderer meshRenderer = obj.transform.Find("GameObject").GetComponent<MeshRenderer>();
 					if (meshRenderer)
 					{
 						meshRenderer.material = m;
@@ -3494,7 +3492,7 @@ public class HexControl : MonoBehaviour {
 	
 	public Vector3 GetCentre(int x, int y)
 	{
-		float plus = (float)(x % 2 == 0 ? 0.25f : -0.25f);
+		float plus = x % 2 == 0 ? 0.25f : -0.25f;
 		float centreAngle = (float)x / (float)numColumns * 2f * Mathf.PI;
 		return new Vector3(Mathf.Sin (centreAngle) * gridRadius, (plus + (float)y + 0.5f - numRows / 2) * latitudeStepSize, Mathf.Cos(centreAngle) * gridRadius);
 	}
@@ -3608,9 +3606,7 @@ public class HexControl : MonoBehaviour {
 		Vector2[] posArray = new Vector2[floater.segments.Length];
 
 		for (int i = 0; i < floater.segments.Length; i++) {
-			Vector2 validatedPos = GetRealCellPos(pos, floater.GetSegmentPosition (i));
-
-			posArray[i] = validatedPos;
+			posArray[i] = GetRealCellPos(pos, floater.GetSegmentPosition (i));
 		}
 
 		return posArray;

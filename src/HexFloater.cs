@@ -380,7 +380,7 @@ public class HexFloater: MonoBehaviour {
 
         // Rotates the segment offset by -60 degrees per rotation step and snaps it back to the
         // grid.
-        pos = Quaternion.Euler(0, 0, (float)(-currentRotation * 360.0f / 6.0f)) * HexPositionToPos(pos);
+        pos = Quaternion.Euler(0, 0, -currentRotation * 360.0f / 6.0f) * HexPositionToPos(pos);
         
         return PositionToHexPos(pos);
     }

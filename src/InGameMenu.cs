@@ -72,7 +72,6 @@ public class InGameMenu : MonoBehaviour {
         yield return null;
         hexControl.fader.SetFadeLevel(0);
 
-        float startTime = Time.unscaledTime;
         Debug.Log("SpawnMenuLines");
         SpawnLine("Menu", MENU_TITLE);
         // The title gets an extra half step of spacing below it.
@@ -137,7 +136,6 @@ public class InGameMenu : MonoBehaviour {
 
         yield return null;
         
-        float startTime = Time.unscaledTime;
         if(swapmode)
 		{
 			if(AppState.instance.hardModeActive)
@@ -172,8 +170,6 @@ public class InGameMenu : MonoBehaviour {
         position = new Vector3(0, 0, 0);
 
         yield return null;
-
-        float startTime = Time.unscaledTime;
 
         SpawnLine("REALLY QUIT?", -1);
 

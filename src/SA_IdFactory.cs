@@ -31,11 +31,7 @@ public class SA_IdFactory  {
 		get {
 			string chars = "ABCDEFGHIJKLMNOPQRSTUVWXYZ0123456789";
 			var random = new System.Random();
-			var result = new string(
-			System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Select(System.Linq.Enumerable.Repeat(chars, 8),
-				s => s[random.Next(s.Length)])));
-
-			return result;
+			return new string(Enumerable.Repeat(chars, 8).Select(s => s[random.Next(s.Length)]).ToArray());
 		}
 	}
 
