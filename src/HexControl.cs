@@ -2262,7 +2262,7 @@ public class HexControl : MonoBehaviour {
 				Debug.Log ("Grid full with no win charge = " + currentEnergy);
 				bool hascharge; 
 				
-				hascharge = currentEnergy >= powerUps [0].cost || powerUpCheat || IsPowerUpUnlocked (PowerUpType.EMP) && currentEnergy >= powerUps[4].cost;
+				hascharge = currentEnergy >= powerUps [(int)PowerUpType.Bomb].cost || powerUpCheat || IsPowerUpUnlocked (PowerUpType.EMP) && currentEnergy >= powerUps[(int)PowerUpType.EMP].cost;
 
 				if (!hascharge) {
 					Debug.Log ("No way out!");
@@ -2293,7 +2293,7 @@ public class HexControl : MonoBehaviour {
 						&& GetStageFromLevel (currentLevel) <= 1 
 				           && !AppState.instance.hardModeActive 
 				           && !AppState.instance.UseAPowerUpMessageUsed
-				           && currentEnergy >= powerUps [0].cost) {
+				           && currentEnergy >= powerUps [(int)PowerUpType.Bomb].cost) {
 
 				Debug.Log ("Consider blast");
 				StartCoroutine (textMessageSystem.ConsiderBlast ());

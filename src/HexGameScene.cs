@@ -244,7 +244,7 @@ public static class HexGameScene
 		hc.gridRadius = GridRadius;
 		hc.scale = GridScale;
 		hc.workingDistance = GridRadius;
-		hc.hexSize = 2 * Mathf.PI * GridRadius / 30 / 1.5f * GridScale * 0.98f;
+		hc.hexSize = 2 * Mathf.PI * GridRadius / hc.numColumns / 1.5f * GridScale * 0.98f;
 		hc.maxLookY = 3.5f;
 		hc.floaterStartRange = 5;
 		hc.zoomSpeed = 10;

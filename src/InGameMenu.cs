@@ -238,11 +238,11 @@ public class InGameMenu : MonoBehaviour {
     }
 
     /// <summary>
-    /// Id 0 is CONTINUE_ID, so this clears the menu and then continues the game.
+    /// Clears the menu and then continues the game.
     /// </summary>
     public void ExitMenu()
     {
-        StartCoroutine(ClearAndAct(0));
+        StartCoroutine(ClearAndAct(CONTINUE_ID));
     }
 
     /// <summary>
