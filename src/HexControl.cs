@@ -1163,9 +1163,9 @@ public class HexControl : MonoBehaviour {
 	{
 		FloatingText[] floats;
 		floats = GameObject.FindObjectsOfType<FloatingText>();
-		foreach (var floater in floats)
+		foreach (var floatingText in floats)
 		{
-			floater.SimulateApplicationFocus ();
+			floatingText.SimulateApplicationFocus ();
 		}
 		
 	}
@@ -3180,7 +3180,7 @@ public class HexControl : MonoBehaviour {
 	public IEnumerable<Vector2> Neighbours(Vector2 cell) {
 		int x = (int)cell.x;
 		int y = (int)cell.y;
-		bool oddDst = !(x % 2 == 0);
+		bool isOdd = !(x % 2 == 0);
 		Vector2 pos = new Vector2 (x, y);
 
 		Vector2[] offsets = {
@@ -3188,7 +3188,7 @@ public class HexControl : MonoBehaviour {
 		};
 		foreach (var offset in offsets) {
 			Vector2 cell_pos = pos + offset;
-			if (oddDst && cell_pos.x % 2 == 0) {
+			if (isOdd && cell_pos.x % 2 == 0) {
 				cell_pos.y -= 1;
 			}
 			cell_pos.x = (cell_pos.x + numColumns) % numColumns;
@@ -3406,23 +3406,23 @@ public class HexControl : MonoBehaviour {
 		int y = 0;
 		
 		bool segmentCollision = true;
-		int floaterSegmentsCountSafetyCheck = 12;
-		int novelties = (int) ( floaterSegmentsCountSafetyCheck * UnityEngine.Random.value) + 2;
-		int checkExitOut = floaterSegmentsCountSafetyCheck;
+		int maxSpawnAttempts = 12;
+		int sharedCellAttempts = (int) ( maxSpawnAttempts * UnityEngine.Random.value) + 2;
+		int attemptsLeft = maxSpawnAttempts;
 
 		if (occupiedCells == numColumns * numRows || preventSpawn)
 			return null;
 
-		while (segmentCollision && checkExitOut > 0) {
+		while (segmentCollision && attemptsLeft > 0) {
 			x = (int)spawnOrder [spawnPosition].x;
 			y = (int)spawnOrder [spawnPosition].y;
 			spawnPosition = (spawnPosition + 1) % totalCells;
 
-			segmentCollision = CellMap[x,y].occupied || (CellMap[x,y].floaters.Count > 0 && checkExitOut > novelties);
-			checkExitOut--;
+			segmentCollision = CellMap[x,y].occupied || (CellMap[x,y].floaters.Count > 0 && attemptsLeft > sharedCellAttempts);
+			attemptsLeft--;
 		}
 
-		if(segmentCollision && checkExitOut == 0) {
+		if(segmentCollision && attemptsLeft == 0) {
 			return null;
 		}	
 		
@@ -3448,8 +3448,8 @@ public class HexControl : MonoBehaviour {
 	}
 	
 	public void RegisterProbableColors(HexFloater floater) {
-		Vector2[] opd = GetFloatCellPositions(floater, floater.cell);
-		int i = 0; foreach (Vector2 p in opd) {
+		Vector2[] cellPositions = GetFloatCellPositions(floater, floater.cell);
+		int i = 0; foreach (Vector2 p in cellPositions) {
 			if(p.y >= 0 && p.y < numRows) {
 				HexControl.CellInfo cell = GetCell(p);
 				if (!cell.occupied && cell.probableColor == -1) {
@@ -3531,7 +3531,7 @@ public class HexControl : MonoBehaviour {
 		Vector3 alpha = Vector3.Cross (end-start, end+start).normalized;
 		//Shift the line slightly, so that the full width is filled.
 		Vector3 gamma = ((end - start).normalized * r / root3);
-		float deltaCentre = (start - end).magnitude;
+		float lineLength = (start - end).magnitude;
 		Vector3 centre = (start + end) * 0.5F;
 		int o = verts.Count;
 		AddPoint (start + alpha * r + gamma, verts, uvs);
@@ -3546,7 +3546,7 @@ public class HexControl : MonoBehaviour {
 		AddPoint (end + alpha*r - gamma, verts, uvs);
 		AddPoint (end - alpha*r - gamma, verts, uvs);
 
-		float strikeWidth = thickness / (deltaCentre * 4 * root3);
+		float strikeWidth = thickness / (lineLength * 4 * root3);
 		uvs.Add(new Vector2(strikeWidth,1));
 		uvs.Add(new Vector2(strikeWidth,0));
 		uvs.Add(new Vector2(1,1));
@@ -3730,13 +3730,13 @@ public class HexControl : MonoBehaviour {
 	List<GameObject> ghostCells = new List<GameObject>();
 
 	public IEnumerable<Vector2> GetAdjPositions(int x, int y) {
-		bool oddDst = !(x % 2 == 0);
+		bool isOdd = !(x % 2 == 0);
 		Vector2 pos = new Vector2 (x, y);
 		
 		Vector2[] offsets = {new Vector2(0,1), new Vector2(0,-1), new Vector2(-1,0), new Vector2(-1,1), new Vector2(1,0), new Vector2(1,1)};
 		foreach(var offset in offsets) {
 			Vector2 cell_pos = pos + offset;
-			if(oddDst && cell_pos.x % 2 == 0)
+			if(isOdd && cell_pos.x % 2 == 0)
 				cell_pos.y -= 1;
 			
 			cell_pos.x = (cell_pos.x+numColumns) % numColumns;

@@ -170,11 +170,11 @@ public class HexFloater: MonoBehaviour {
 
             int clashes = 0;
             for (int c = 0; c < N; c++) {
-                var adjacency = hexControl.GetRealCellPos(cell, GetSegmentPosition(c));
+                var segmentCell = hexControl.GetRealCellPos(cell, GetSegmentPosition(c));
                 int bestIndex = -1;
 
-                int backgroundColor = (adjacency.y >= 0 && adjacency.y < hexControl.numRows) ?
-                    hexControl.GetCell(adjacency).probableColor : 0;
+                int backgroundColor = (segmentCell.y >= 0 && segmentCell.y < hexControl.numRows) ?
+                    hexControl.GetCell(segmentCell).probableColor : 0;
 
                 
                 // Clash tables depend only on cell and rotation, not on the try, so each is built
@@ -182,7 +182,7 @@ public class HexFloater: MonoBehaviour {
                 if (thisCell[c].colorClash == null) {
                     thisCell[c].colorClash = new bool[hexControl.numColors];
 
-                    var adjCells = GetAdjacentCells(adjacency);
+                    var adjCells = GetAdjacentCells(segmentCell);
 
                     foreach (Vector2 p in adjCells) {
                         int color = hexControl.GetCell(p).probableColor;
@@ -198,8 +198,8 @@ public class HexFloater: MonoBehaviour {
                 bestIndex = -1;
                 // Takes the first remaining colour, in rotated order, that no neighbour uses.
                 for (int j = 0; j < d; ++j) {
-                    int csl = SortedRandom[j];
-                    if (!thisCell[c].colorClash[csl]) {
+                    int candidateColor = SortedRandom[j];
+                    if (!thisCell[c].colorClash[candidateColor]) {
                         bestIndex = j;
                         break;
                     }

@@ -267,18 +267,18 @@ public class IntroControl : MonoBehaviour {
                     fader.FadeOut(1);
                     // Taps during the fade-out are counted. More than 6 picks the first level of
                     // stage (taps - 6), so 8 taps starts stage 2.
-                    int stage = 0;
+                    int taps = 0;
                     while (fader.currentAlpha < 1)
                     {
                         yield return null;
                         if(Input.GetMouseButtonDown(0))
                         {
-                            stage ++;
+                            taps ++;
                         }
                     }
-                    if(stage > 6)
+                    if(taps > 6)
                     {
-                        AppState.instance.levelToLoad = HexControl.GetFirstLevelOfStage(stage - 6);
+                        AppState.instance.levelToLoad = HexControl.GetFirstLevelOfStage(taps - 6);
                     }
                     // Lets the preloaded scene switch in.
                     async.allowSceneActivation = true;

@@ -121,9 +121,9 @@ public class TextCamera : MonoBehaviour
         TextureInfo nextPending = null;
         // Only one pending texture is rendered per frame, starting with pool 0. Several requests
         // made in one frame fill over successive frames.
-        foreach (var tex in texturePools)
+        foreach (var pool in texturePools)
         {
-            foreach (var t in tex.renderTex)
+            foreach (var t in pool.renderTex)
             {
                 if (t.waitingForRender)
                 {
